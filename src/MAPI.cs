@@ -21,11 +21,16 @@ namespace SendFileTo
         const int MAPI_BCC = 3;
 
         List<MapiRecipDesc> m_recipients = new List<MapiRecipDesc>();
-        List<string> m_attachments = new List<string>();
+        List<MapiFileDesc> m_attachments = new List<MapiFileDesc>();
 
         public void AddAttachment(string strAttachmentFileName)
         {
-            m_attachments.Add(strAttachmentFileName);
+            MapiFileDesc attachment = new MapiFileDesc();
+
+            attachment.position = -1;
+            attachment.path = strAttachmentFileName;
+
+            m_attachments.Add(attachment);
         }
 
         public void AddRecipientTo(string email)
@@ -79,25 +84,13 @@ namespace SendFileTo
             msg.recipCount = m_recipients.Count;
             msg.recips = ToUnmanaged(m_recipients);
 
-            List<MapiFileDesc> files = new List<MapiFileDesc>();
-
-            foreach (string strAttachment in m_attachments)
-            {
-                MapiFileDesc file = new MapiFileDesc();
-
-                file.position = -1;
-                file.path = strAttachment;
-
-                files.Add(file);
-            }
-
-            msg.fileCount = files.Count;
-            msg.files = ToUnmanaged(files);
+            msg.fileCount = m_attachments.Count;
+            msg.files = ToUnmanaged(m_attachments);
 
             int error = MAPISendMail(IntPtr.Zero, IntPtr.Zero, msg, how, 0);
 
-            FreeUnmanaged(msg.recips, typeof(MapiRecipDesc), msg.recipCount);
-            FreeUnmanaged(msg.files, typeof(MapiFileDesc), msg.fileCount);
+            FreeUnmanaged<MapiRecipDesc>(msg.recips, msg.recipCount);
+            FreeUnmanaged<MapiFileDesc>(msg.files, msg.fileCount);
 
             return error;
         }
@@ -120,16 +113,16 @@ namespace SendFileTo
             return block;
         }
 
-        static void FreeUnmanaged(IntPtr block, Type type, int count)
+        static void FreeUnmanaged<T>(IntPtr block, int count)
         {
             if (block == IntPtr.Zero)
                 return;
 
-            int size = Marshal.SizeOf(type);
+            int size = Marshal.SizeOf(typeof(T));
 
             for (int i = 0; i < count; i++)
             {
-                Marshal.DestroyStructure(new IntPtr(block.ToInt64() + i * size), type);
+                Marshal.DestroyStructure(new IntPtr(block.ToInt64() + i * size), typeof(T));
             }
 
             Marshal.FreeHGlobal(block);
