@@ -58,8 +58,8 @@ namespace MAPISendAttachment
         }
 
         /// <summary>
-        /// Returns "c:" when the key is missing or cannot be opened. Callers append "belmebex\\..."
-        /// directly, so a stored path needs a trailing separator.
+        /// Returns "c:" when the key is missing, cannot be opened or has no "Path" value. Callers
+        /// append "belmebex\\..." directly, so a stored path needs a trailing separator.
         /// </summary>
         public void GetPdf995Path(out string szRoot)
         {
@@ -92,11 +92,15 @@ namespace MAPISendAttachment
             //now get the Path value of the subkey
             string name = "Path";
 
-            // If the key exists but has no "Path" value, GetValue returns null and ToString
-            // throws.
+            // If the key exists but has no "Path" value, GetValue returns null and the default stays.
             object o1 = sk1.GetValue(name);
 
-            szRoot = o1.ToString();
+            if( o1 != null )
+            {
+                szRoot = o1.ToString();
+            }
+
+            sk1.Close();
 
             localMachine.Close();
         }
@@ -109,7 +113,7 @@ namespace MAPISendAttachment
         {
             if( szDataFolder.Length > 0 )
             {
-                return szDataFolder;
+                return szDataFolder + "\\";
             }
 
             StringBuilder temp = new StringBuilder(2056);
@@ -127,13 +131,13 @@ namespace MAPISendAttachment
                 szDataFolder = szPath.ToString();
             }
 
-            szDataFolder.ToLower();
+            string szDataFolderLower = szDataFolder.ToLower();
 
-            szRoot.ToLower();
+            string szRootLower = szRoot.ToLower();
 
-            // The subfolder is created only when the data folder differs from the root.
-            // CreateDirectory does nothing if the folder already exists.
-            if( szRoot != szDataFolder )
+            // The subfolder is created only when the data folder differs from the root in more
+            // than letter case. CreateDirectory does nothing if the folder already exists.
+            if( szRootLower != szDataFolderLower )
             {
                 //if we don't have write access then make sure we
                 //can create the directory

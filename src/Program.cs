@@ -144,13 +144,14 @@ namespace MAPISendAttachment
             if(iLen > 2)
                 mapi.AddRecipientCC(szCCaddress);
 
-            // The default "0" means a missing key opens the compose window. Text that is not a
-            // whole number makes Convert.ToInt32 throw.
+            // The default "0" means a missing key opens the compose window, and so does text that
+            // is not a whole number.
             GetPrivateProfileString("Parameters", "Send Email Direct", "0", temp, 2056, szPathToProfile);
 
             string strSendEmailDirect =  temp.ToString();
 
-            int val = Convert.ToInt32(strSendEmailDirect);
+            int val;
+            int.TryParse(strSendEmailDirect, out val);
                 
             // Send to popup always?        		
             if (val == 0)

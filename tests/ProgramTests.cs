@@ -99,6 +99,10 @@ namespace MAPISendAttachment.Tests
 
             Write("user/belmebex/res/belmebex.ini", "[Parameters]\nEmail Subject=user\nUser Mode=0\n");
             Assert.Contains("Subject: machine\n", Run());
+
+            Write("reg/LocalMachine/software/belmebex/values.xml", "<values></values>");
+            Write("belmebex/res/belmebex.ini", "[Parameters]\nEmail Subject=default\n");
+            Assert.Contains("Subject: default\n", Run());
         }
 
         [Fact]
