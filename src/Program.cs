@@ -107,11 +107,9 @@ namespace MAPISendAttachment
 
             // The single "Email BCC Address" key is read before the numbered BCC keys, so it comes
             // first among BCC recipients.
-            string bccaddress = "Email BCC Address";
+            GetPrivateProfileString("Parameters", "Email BCC Address", "", temp, 2056, szPathToProfile);
 
-            GetPrivateProfileString("Parameters", bccaddress, "", temp, 2056, szPathToProfile);
-
-            bccaddress = temp.ToString();
+            string bccaddress = temp.ToString();
 
             if(bccaddress.Length > 0)
             {
@@ -134,24 +132,18 @@ namespace MAPISendAttachment
 
 
             // Values of two characters or fewer are treated as no address.
-            int iLen = szRecipient.Length;
-
-            if(iLen > 2)
+            if(szRecipient.Length > 2)
                 mapi.AddRecipientTo(szRecipient);
 
-            iLen = szCCaddress.Length;
-
-            if(iLen > 2)
+            if(szCCaddress.Length > 2)
                 mapi.AddRecipientCC(szCCaddress);
 
             // The default "0" means a missing key opens the compose window, and so does text that
             // is not a whole number.
             GetPrivateProfileString("Parameters", "Send Email Direct", "0", temp, 2056, szPathToProfile);
 
-            string strSendEmailDirect =  temp.ToString();
-
             int val;
-            int.TryParse(strSendEmailDirect, out val);
+            int.TryParse(temp.ToString(), out val);
                 
             // Send to popup always?        		
             if (val == 0)
