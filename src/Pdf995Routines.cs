@@ -25,9 +25,7 @@ namespace MAPISendAttachment
         {
             string szRoot = "";
 
-            Pdf995Routines pdf995Routines = new Pdf995Routines();
-
-            pdf995Routines.GetPdf995Path(out szRoot);
+            GetPdf995Path(out szRoot);
 
             szRoot += "belmebex\\res\\belmebex.ini";
 
@@ -90,10 +88,8 @@ namespace MAPISendAttachment
             }
 
             //now get the Path value of the subkey
-            string name = "Path";
-
             // If the key exists but has no "Path" value, GetValue returns null and the default stays.
-            object o1 = sk1.GetValue(name);
+            object o1 = sk1.GetValue("Path");
 
             if( o1 != null )
             {
